@@ -250,6 +250,9 @@ public class GameController : MonoBehaviour {
 	void Start() {
 		lastRateUsTimes = DateTime.Now;
 		RefreshRemoveAdsButtonView();
+		RequestPermission();
+		ServiceManager.onConnected += isSuccess => { if (isSuccess) ServiceManager.SumbmitLeaderBoard("YOUR_LEADERBOARD_ID", GameDataManager.TopScore); };
+		ServiceManager.Init();
 		StartCoroutine(GameState());
 		cubeParticlePool.Enqueue(cubeParticle);
 	}
@@ -2305,6 +2308,7 @@ public class GameController : MonoBehaviour {
 	}
 
 	void OnRestoreEnd(IAPManager.TransactionState result) { 
+		if (result == IAPManager.TransactionState.Purchased) AdManager.SetVIP(true);
 	}
 
 	void OnPuchasedEnd(IAPManager.TransactionState result) {
