@@ -137,6 +137,9 @@ public static class Program {
 		if (Scene.titlePanel.gameObject.activeInHierarchy) {
 			status += " | title" + (Scene.lastScoreText.gameObject.activeSelf ? " (last " + Scene.lastScoreText.text + ", best " + Scene.topScoreText.text + ")" : "");
 		}
+		if (Scene.removeAdsButton.activeSelf) {
+			status += " | remove-ads button";
+		}
 		if (Scene.revivePanel.activeInHierarchy) {
 			status += " | revive offer: " + Scene.reviveCountText.text + " (continue/skip)";
 		}

@@ -448,6 +448,7 @@ public class GameController : MonoBehaviour {
 								}
 							} else {
 								spawnedCube = SpawnBlockAtCoodinate(new Coordinate(2, 2), true);
+								isSuccess = true;
 							}
 						}
 
