@@ -51,17 +51,19 @@ namespace UnityEngine {
 	}
 
 	/// <summary>
-	/// Plays from Play until its duration has passed in scaled time, or until Stop.
+	/// Plays from Play until its duration has passed in scaled time (a looping system plays on), or
+	/// until Stop.
 	/// </summary>
 	public class ParticleSystem : Component {
 		Color startColor = Color.white;
 		float rateOverTime = 10f;
 		float duration = 1f;
+		bool loop;
 		double playedAt;
 		bool playing;
 
 		public bool isPlaying {
-			get { return playing && Time.now - playedAt < duration; }
+			get { return playing && (loop || Time.now - playedAt < duration); }
 		}
 
 		public MainModule main {
@@ -99,6 +101,11 @@ namespace UnityEngine {
 			public float duration {
 				get { return system.duration; }
 				set { system.duration = value; }
+			}
+
+			public bool loop {
+				get { return system.loop; }
+				set { system.loop = value; }
 			}
 		}
 
