@@ -50,7 +50,7 @@ static class Driver {
 	}
 
 	public static T Call<T>(string name, params object[] args) {
-		return (T)typeof(GameController).GetMethod(name, Members).Invoke(Game, args);
+		return (T)typeof(GameController).GetMethod(name, Members).Invoke(Game, BindingFlags.DoNotWrapExceptions, null, args, null);
 	}
 
 	/// <summary>
