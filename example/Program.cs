@@ -137,6 +137,9 @@ public static class Program {
 		if (Scene.titlePanel.gameObject.activeInHierarchy) {
 			status += " | title" + (Scene.lastScoreText.gameObject.activeSelf ? " (last " + Scene.lastScoreText.text + ", best " + Scene.topScoreText.text + ")" : "");
 		}
+		if (Scene.sfxSource.clip != null || Scene.voiceSource.clip != null) {
+			status += " | last sfx: " + Scene.sfxSource.clip?.name + ", voice: " + Scene.voiceSource.clip?.name;
+		}
 		if (Scene.removeAdsButton.activeSelf) {
 			status += " | remove-ads button";
 		}

@@ -171,11 +171,7 @@ namespace UnityEngine {
 
 		public static float unscaledDeltaTime { get; internal set; }
 
-		public static float time {
-			get { return (float)now; }
-		}
-
-		public static int frameCount { get; internal set; }
+		internal static int frameCount;
 	}
 
 	public enum KeyCode { Escape, UpArrow, DownArrow, RightArrow, LeftArrow }
@@ -301,10 +297,6 @@ namespace UnityEngine {
 			Values[key] = value;
 		}
 
-		public static bool HasKey(string key) {
-			return Values.ContainsKey(key);
-		}
-
 		public static void DeleteAll() {
 			Values.Clear();
 		}
@@ -332,10 +324,6 @@ namespace UnityEngine {
 		/// </summary>
 		public static int Range(int min, int max) {
 			return max <= min ? min : generator.Next(min, max);
-		}
-
-		public static float Range(float min, float max) {
-			return min + (float)generator.NextDouble() * (max - min);
 		}
 	}
 }

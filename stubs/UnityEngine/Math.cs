@@ -11,10 +11,6 @@ namespace UnityEngine {
 			return Math.Abs(value);
 		}
 
-		public static float Abs(float value) {
-			return Math.Abs(value);
-		}
-
 		public static int Max(int a, int b) {
 			return Math.Max(a, b);
 		}
@@ -32,10 +28,6 @@ namespace UnityEngine {
 		}
 
 		public static int Min(int a, int b) {
-			return Math.Min(a, b);
-		}
-
-		public static float Min(float a, float b) {
 			return Math.Min(a, b);
 		}
 
@@ -193,10 +185,6 @@ namespace UnityEngine {
 		public static implicit operator Vector3(Vector2 v) {
 			return new Vector3(v.x, v.y, 0);
 		}
-
-		public override string ToString() {
-			return "(" + x.ToString("0.00") + ", " + y.ToString("0.00") + ")";
-		}
 	}
 
 	public struct Vector3 {
@@ -234,10 +222,6 @@ namespace UnityEngine {
 
 		public static Vector3 operator *(float d, Vector3 a) {
 			return a * d;
-		}
-
-		public override string ToString() {
-			return "(" + x.ToString("0.00") + ", " + y.ToString("0.00") + ", " + z.ToString("0.00") + ")";
 		}
 	}
 
@@ -315,10 +299,6 @@ namespace UnityEngine {
 		public static Color Lerp(Color a, Color b, float t) {
 			t = Mathf.Clamp01(t);
 			return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-		}
-
-		public override string ToString() {
-			return "RGBA(" + r.ToString("0.000") + ", " + g.ToString("0.000") + ", " + b.ToString("0.000") + ", " + a.ToString("0.000") + ")";
 		}
 	}
 }

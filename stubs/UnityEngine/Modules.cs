@@ -6,8 +6,6 @@ using System.Collections.Generic;
 namespace UnityEngine.UI {
 	public class Image : MonoBehaviour {
 		public Sprite sprite { get; set; }
-
-		public Color color { get; set; } = Color.white;
 	}
 
 	public class GraphicRaycaster : MonoBehaviour {

@@ -205,14 +205,6 @@ namespace UnityEngine {
 			set { SetParent(value); }
 		}
 
-		public int childCount {
-			get { return children.Count; }
-		}
-
-		public Transform GetChild(int index) {
-			return children[index];
-		}
-
 		// Keeps the world position, as Unity's SetParent does by default.
 		public void SetParent(Transform newParent) {
 			Vector3 world = position;

@@ -44,10 +44,6 @@ namespace UnityEngine {
 		public void SetFloat(string propertyName, float value) {
 			floats[propertyName] = value;
 		}
-
-		public float GetFloat(string propertyName) {
-			return floats.TryGetValue(propertyName, out float value) ? value : 0f;
-		}
 	}
 
 	/// <summary>
@@ -159,7 +155,7 @@ namespace UnityEngine {
 	/// the end values hold.
 	/// </summary>
 	public class AnimationCurve {
-		public Keyframe[] keys;
+		readonly Keyframe[] keys;
 
 		public AnimationCurve(params Keyframe[] keys) {
 			this.keys = keys.OrderBy(k => k.time).ToArray();
