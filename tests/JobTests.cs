@@ -50,6 +50,7 @@ public class JobTests {
 		Driver.Lay("..B..", ".....", "P#.o.", ".....", ".....");
 		Program.Run("right");
 		Assert.Equal("..B..|.....|...P#|.....|.....|", Driver.Board);
+		Assert.Equal(Quaternion.Euler(0, 90, 0).y, Driver.Get<Player>(Driver.Game, "player").transform.rotation.y, 3);
 		Assert.Equal("1", Scene.scoreText.text);
 		FloatingTextMeshManager floating = UnityEngine.Object.FindObjectsOfType<FloatingTextMeshManager>()[0];
 		Assert.Equal("+1", Driver.Get<Queue<TextMeshProUGUI>>(floating, "pool").Peek().text);
@@ -61,6 +62,8 @@ public class JobTests {
 		// clears its row and sets that one off too.
 		Assert.Equal(".....|.....|....P|.....|.....|", Driver.Board);
 		Assert.Equal("6", Scene.scoreText.text);
+		CrossBombWavePool waves = UnityEngine.Object.FindObjectsOfType<CrossBombWavePool>()[0];
+		Assert.NotEmpty(Driver.Get<Queue<ParticleSystem>>(waves, "pool"));
 	}
 
 	[Fact]
@@ -68,8 +71,12 @@ public class JobTests {
 		Driver.Launch();
 		Program.Run("start");
 		Driver.Lay(".....", ".....", "..P..", "..#..", "##.#B");
+		WallHint wallHint = UnityEngine.Object.FindObjectsOfType<WallHint>()[0];
+		Driver.Set(wallHint, "fadeDuration", 100f);
 		Program.Run("down");
 		Assert.Equal(".....|.....|.....|..P..|oooo+|", Driver.Board);
+		Material[] walls = Driver.Get<Material[]>(wallHint, "walls");
+		Assert.True(walls[1].color.a > 0.9f && walls[0].color.a == 0f);
 	}
 
 	[Fact]
@@ -103,15 +110,18 @@ public class JobTests {
 	[Fact]
 	public void GameOverSetsOffLeftCrossBombsAndADeclinedReviveRecordsTheGame() {
 		Driver.Launch();
+		GameDataManager.SetTopScore(20);
 		Driver.StartStuckGame('+', 0);
 		Program.Run("skip");
 		Program.Run("wait 2");
 		Assert.Equal("9", Scene.lastScoreText.text);
-		Assert.Equal(9, GameDataManager.TopScore);
+		Assert.Equal("20", Scene.topScoreText.text);
 		Assert.Equal(9, ServiceManagerScores()["YOUR_LEADERBOARD_ID"]);
 		Assert.True(GameDataManager.Play_Duration > TimeSpan.Zero);
 		Assert.Equal(9, AnalyticsService.sent.Last(e => e.Key == "OnGameOver").Value["Score"]);
 		Assert.True(Scene.titlePanel.gameObject.activeSelf);
+		Vector3 camera = Camera.main.transform.localPosition;
+		Assert.Equal(0f, Math.Abs(camera.x) + Math.Abs(camera.y) + Math.Abs(camera.z), 4);
 	}
 
 	[Fact]
@@ -119,6 +129,8 @@ public class JobTests {
 		Driver.Launch();
 		Driver.StartStuckGame('o', 100);
 		int ads = AdNetwork.shown.Count;
+		// The game-over flash of the player's row and column has ended on the blocks' own colour.
+		Assert.All(UnityEngine.Object.FindObjectsOfType<Block>(), b => Assert.Equal(0.9f, Driver.Get<Material>(b, "material").color.r));
 		Program.Run("continue");
 		Program.Run("wait 3");
 		Assert.Equal("##.#o|##.o#|..P..|#o.##|o#.##|", Driver.Board);

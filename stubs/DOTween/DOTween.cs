@@ -142,24 +142,15 @@ namespace DG.Tweening {
 		}
 
 		public static Tween DOScaleY(this Transform target, float endValue, float duration) {
-			return new Tween(target, duration, () => {
-				float start = target.localScale.y;
-				return t => target.localScale = new Vector3(target.localScale.x, start + (endValue - start) * t, target.localScale.z);
-			});
+			return To(target, () => target.localScale.y, y => target.localScale = new Vector3(target.localScale.x, y, target.localScale.z), endValue, duration);
 		}
 
 		public static Tween DOMoveY(this Transform target, float endValue, float duration) {
-			return new Tween(target, duration, () => {
-				float start = target.position.y;
-				return t => target.position = new Vector3(target.position.x, start + (endValue - start) * t, target.position.z);
-			});
+			return To(target, () => target.position.y, y => target.position = new Vector3(target.position.x, y, target.position.z), endValue, duration);
 		}
 
 		public static Tween DOLocalMoveY(this Transform target, float endValue, float duration) {
-			return new Tween(target, duration, () => {
-				float start = target.localPosition.y;
-				return t => target.localPosition = new Vector3(target.localPosition.x, start + (endValue - start) * t, target.localPosition.z);
-			});
+			return To(target, () => target.localPosition.y, y => target.localPosition = new Vector3(target.localPosition.x, y, target.localPosition.z), endValue, duration);
 		}
 
 		public static Tween DOLocalMove(this Transform target, Vector3 endValue, float duration) {
@@ -170,16 +161,20 @@ namespace DG.Tweening {
 		}
 
 		public static Tween DOFade(this TMPro.TextMeshProUGUI target, float endValue, float duration) {
-			return new Tween(target, duration, () => {
-				float start = target.color.a;
-				return t => target.color = new Color(target.color.r, target.color.g, target.color.b, start + (endValue - start) * t);
-			});
+			return To(target, () => target.color.a, a => target.color = new Color(target.color.r, target.color.g, target.color.b, a), endValue, duration);
 		}
 
 		public static Tween DOFade(this Material target, float endValue, float duration) {
+			return To(target, () => target.color.a, a => target.color = new Color(target.color.r, target.color.g, target.color.b, a), endValue, duration);
+		}
+
+		/// <summary>
+		/// A tween of one value, from what getter reads when it starts.
+		/// </summary>
+		static Tween To(object target, Func<float> getter, Action<float> setter, float endValue, float duration) {
 			return new Tween(target, duration, () => {
-				float start = target.color.a;
-				return t => target.color = new Color(target.color.r, target.color.g, target.color.b, start + (endValue - start) * t);
+				float start = getter();
+				return t => setter(start + (endValue - start) * t);
 			});
 		}
 
