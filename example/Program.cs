@@ -51,13 +51,15 @@ public static class Program {
 			case "leaderboard": Scene.game.OnLeaderboard(); break;
 			case "removeads": Scene.game.OnRemoveAds(); break;
 			case "restore": Scene.game.OnRestore(); break;
-			case "url": Scene.game.OnOpenURL("https://example.com/pushpop"); break;
+			case "url": Scene.game.OnOpenURL("https://example.com/"); break;
 			case "yes": Answer(DialogResult.Yes); break;
 			case "no": Answer(DialogResult.No); break;
 			case "continue": Revive(true); break;
 			case "skip": Revive(false); break;
 			case "wait":
-				Wait(float.Parse(words[1], CultureInfo.InvariantCulture));
+				float seconds;
+				if (words.Length < 2 || !float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds)) goto default;
+				Wait(seconds);
 				return;
 			case "":
 				break;

@@ -148,7 +148,7 @@ public class JobTests {
 		Program.Run("wait 4");
 		Program.Run("yes");
 		Assert.True(GameDataManager.IsRated);
-		Assert.Contains("Application.OpenURL: market://details?id=com.example.pushpop", Driver.Printed);
+		Assert.Contains("Application.OpenURL: market://details?id=com.example.game", Driver.Printed);
 		Assert.Equal("Yes", AnalyticsService.sent.Last().Value["Result"]);
 	}
 
@@ -189,7 +189,7 @@ public class JobTests {
 		Program.Run("restore");
 		Assert.True(AdManager.isVIP);
 		Program.Run("url");
-		Assert.Contains("Application.OpenURL: https://example.com/pushpop", Driver.Printed);
+		Assert.Contains("Application.OpenURL: https://example.com/", Driver.Printed);
 	}
 
 	[Fact]
@@ -243,7 +243,7 @@ public class JobTests {
 		Program.Run("no");
 		Assert.Equal(DialogResult.No, answer);
 		ServiceManager.ShowRateUsPopup("Rate", "Please");
-		Assert.Contains("rate us: Rate / Please market://details?id=com.example.pushpop", Driver.Printed);
+		Assert.Contains("rate us: Rate / Please market://details?id=com.example.game", Driver.Printed);
 	}
 
 	[Fact]

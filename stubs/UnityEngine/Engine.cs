@@ -244,7 +244,7 @@ namespace UnityEngine {
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
 		public static string identifier {
-			get { return "com.example.pushpop"; }
+			get { return "com.example.game"; }
 		}
 
 		public static event Action quitting;
