@@ -1083,13 +1083,13 @@ public class GameController : MonoBehaviour {
     #region [Audio]
 
 	void SuspendAudio() {
-		if(SettingManager.audioSetting == SettingManager.Setting_Off) {
+		if(SettingManager.audioSetting == SettingManager.Setting_On) {
 			musicMixerGroup.audioMixer.SetFloat("Volume", -80f);
 		}
 	}
 
 	void ResumeAudio() {
-		if (SettingManager.audioSetting == SettingManager.Setting_Off) {
+		if (SettingManager.audioSetting == SettingManager.Setting_On) {
 			musicMixerGroup.audioMixer.SetFloat("Volume", -5f);
 		}
 	}
