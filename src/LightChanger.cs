@@ -27,6 +27,7 @@ public class LightChanger : MonoBehaviour
     private int lightChangerPropIndex;
     public List<LightChangerProp> lightChangerProps;                // リストで管理。
     private LightChangerProp currentLightChangerProp;
+    private Coroutine easeLightCoroutine;
 
     public void ResetHue()
     {
@@ -90,7 +91,7 @@ public class LightChanger : MonoBehaviour
 
     Color GetColorByHue( float hue )
     {
-        hue %= 1.0f;
+        hue = Mathf.Repeat(hue, 1.0f);
 
         // Thirds of the cycle fade red to green, green to blue, then blue to red. Hue 0.5 gives
         // mode 1, rate 0.5, g = b = 0.5.
@@ -138,12 +139,12 @@ public class LightChanger : MonoBehaviour
 
     public void NextLightChangerProp()
     {
-        // Wrapping skips index 0, so cycling visits only 1 to Count-1. Index 0 is reached through
-        // ResetLightChangerProp.
+        // Wrapping skips index 0, so cycling visits only 1 to Count-1, or stays at 0 with a single
+        // prop. Index 0 is reached through ResetLightChangerProp.
         lightChangerPropIndex++;
         lightChangerPropIndex %= lightChangerProps.Count;
 
-        if( lightChangerPropIndex == 0 ){
+        if( lightChangerPropIndex == 0 && lightChangerProps.Count > 1 ){
             lightChangerPropIndex++;
         }
 
@@ -153,7 +154,10 @@ public class LightChanger : MonoBehaviour
     public void SetLightChangerProp( int index )
     {
         currentLightChangerProp = lightChangerProps[ index ];
-        StartCoroutine( EaseLightChange() );
+        if( easeLightCoroutine != null ){
+            StopCoroutine( easeLightCoroutine );
+        }
+        easeLightCoroutine = StartCoroutine( EaseLightChange() );
     }
 
     IEnumerator EaseLightChange()

@@ -179,6 +179,10 @@ namespace UnityEngine {
 		public Coroutine StartCoroutine(IEnumerator routine) {
 			return Engine.StartCoroutine(this, routine);
 		}
+
+		public void StopCoroutine(Coroutine routine) {
+			routine.done = true;
+		}
 	}
 
 	/// <summary>
