@@ -70,7 +70,7 @@ public class ServiceManager
 
     /// <summary>
     /// The stored top score is submitted to the best-score board before the board for key is
-    /// opened.
+    /// opened. When not connected, both wait for the connection result.
     /// </summary>
     public static void ShowLearderBoard(string key)
     {
@@ -81,9 +81,18 @@ public class ServiceManager
         }
         else
         {
+            OnConnected showOnConnected = null;
+            showOnConnected = isSuccess =>
+            {
+                onConnected -= showOnConnected;
+                if (isSuccess)
+                {
+                    SumbmitLeaderBoard(BEST_SCORE_LEADERBOARD_ID, GameDataManager.TopScore);
+                    Singleton<GooglePlayManager>.Instance.ShowLeaderBoardById(key);
+                }
+            };
+            onConnected += showOnConnected;
             Init();
-            SumbmitLeaderBoard(BEST_SCORE_LEADERBOARD_ID, GameDataManager.TopScore);
-            Singleton<GooglePlayManager>.Instance.ShowLeaderBoardById(key);
         }
     }
 
@@ -128,11 +137,12 @@ public class ServiceManager
 
 
     /// <summary>
-    /// The handler is subscribed before Connect so the result is not missed. Every call adds one
-    /// more subscription.
+    /// The handler is subscribed before Connect so the result is not missed. An earlier
+    /// subscription is removed first, so repeated calls keep one.
     /// </summary>
     private static void InitAndroid()
     {
+        GooglePlayConnection.ActionConnectionResultReceived -= ActionConnectionResultReceived;
         GooglePlayConnection.ActionConnectionResultReceived += ActionConnectionResultReceived;
         Singleton<GooglePlayConnection>.Instance.Connect();
     }
