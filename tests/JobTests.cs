@@ -202,6 +202,11 @@ public class JobTests {
 		Color color = Driver.Get<Light[]>(lights, "lights")[0].color;
 		Assert.Equal(color.r, color.g, 3);
 		Assert.Equal(lights.lighten * lights.cap, color.b, 3);
+		// Hue -0.1 is 2.9 on the cycle: the first light is nearly all red, not flat grey.
+		lights.AddHue(-0.6f);
+		Program.Wait(5f);
+		color = Driver.Get<Light[]>(lights, "lights")[0].color;
+		Assert.InRange(color.r - color.g, 0.9f * lights.cap, lights.cap);
 		lights.SetLightChangerProp(2);
 		Program.Wait(0.5f);
 		Assert.InRange(lights.lighten, 0.31f, 0.99f);
@@ -247,8 +252,9 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void SoundReachesItsSourcesMusicCrossFadesAndAdsMuteWhenSoundIsOff() {
+	public void SoundReachesItsSourcesMusicCrossFadesAndAdsMuteItOnlyWhenSoundIsOn() {
 		Driver.Launch();
+		int shown = AdNetwork.shown.Count;
 		AudioSource titleMusic = Driver.Get<AudioSource>(Driver.Game, "titleMusicSource");
 		AudioSource gameMusic = Driver.Get<AudioSource>(Driver.Game, "gameMusicSource");
 		Assert.Equal("Title", Scene.voiceSource.clip.name);
@@ -258,12 +264,20 @@ public class JobTests {
 		Driver.Lay(".....", ".....", "..P..", ".....", ".....");
 		Program.Run("left");
 		Assert.Equal("Slide", Scene.sfxSource.clip.name);
-		PlayerPrefs.SetInt("AudioSetting", SettingManager.Setting_Off);
 		Driver.Set(Driver.Game, "adsCD", 1);
 		Program.Run("giveup");
 		Assert.True(titleMusic.volume > 0.99f && !gameMusic.enabled);
 		Assert.True(Scene.musicMixer.GetFloat("Volume", out float volume));
 		Assert.Equal(-5f, volume);
+		// With sound off, an ad leaves the muted mixer as it is.
+		PlayerPrefs.SetInt("AudioSetting", SettingManager.Setting_Off);
+		Scene.musicMixer.SetFloat("Volume", -80f);
+		Program.Run("start");
+		Driver.Set(Driver.Game, "adsCD", 1);
+		Program.Run("giveup");
+		Assert.Equal(shown + 2, AdNetwork.shown.Count);
+		Scene.musicMixer.GetFloat("Volume", out volume);
+		Assert.Equal(-80f, volume);
 	}
 
 	static Dictionary<string, long> ServiceManagerScores() {

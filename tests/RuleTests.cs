@@ -200,6 +200,8 @@ public class RuleTests {
 		Assert.False(connected);
 		Assert.False(ServiceManager.isServiceAvailable);
 		ServiceManager.SumbmitLeaderBoard("offline", 5);
+		ServiceManager.ShowLearderBoard("offline");
+		Assert.DoesNotContain("play services: leaderboard offline", Driver.Printed);
 		ServiceManager.UnlockAchievement("offline");
 		Assert.False(SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.scores.ContainsKey("offline"));
 		Assert.False(SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.achievements.ContainsKey("offline"));
