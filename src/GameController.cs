@@ -777,7 +777,7 @@ public class GameController : MonoBehaviour {
 		if (amount == 1) {
 			scoreText.SetTextAnimation(score.ToString());
 		} else {
-			scoreText.SetNumberAnimation(score, (float)amount * 0.05f);
+			scoreText.SetNumberAnimation(score, amount * 0.05f);
 		}
 
 		//現在分數大於最高分數 && 目前不是新紀錄
@@ -1761,7 +1761,7 @@ public class GameController : MonoBehaviour {
 
 				// Position of this cube among the gaps, from 0 to 1. With no gaps the value is 1,
 				// so the ease delay samples cubeMoveCurve at 0.
-				float cubePreDelay = (gapCount == 0) ? 1f : ((float)gapProgress / (float)gapCount);
+				float cubePreDelay = (gapCount == 0) ? 1f : ((float)gapProgress / gapCount);
 				float cubeEaseDelay = cubeMoveCurve.Evaluate(1f - cubePreDelay) * slideMoveDuration/5f;
 				// One cell takes slideMoveDuration / 5 (0.1 s by default). A bomb pops when the
 				// player's travel time is reached, minus its own move time. For example, a player

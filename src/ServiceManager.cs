@@ -22,12 +22,10 @@ public class ServiceManager
     public static bool isServiceAvailable 
     {
         get{
-            bool connected = false;
             if(Application.internetReachability == NetworkReachability.NotReachable){
                 return false;
             }else{
-                connected = GooglePlayConnection.State == GPConnectionState.STATE_CONNECTED;
-                return connected;
+                return GooglePlayConnection.State == GPConnectionState.STATE_CONNECTED;
             }
         }
     }
