@@ -1609,11 +1609,11 @@ public class GameController : MonoBehaviour {
 	}
 
 	public void OnJuiceDownPlayer() {
-		Vector3 lastAngle = new Vector3(1.05f, 0.75f, 1.05f);
+		Vector3 juiceScale = new Vector3(1.05f, 0.75f, 1.05f);
 		float playerJuiceTime = 0.5f;
 		Ease juiceCurve = Ease.OutElastic;
 		
-		player.transform.DOScale(lastAngle, playerJuiceTime).SetEase(juiceCurve);
+		player.transform.DOScale(juiceScale, playerJuiceTime).SetEase(juiceCurve);
 	}
 
 	public void OnJuiceUpPlayer() {

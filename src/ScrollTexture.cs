@@ -17,7 +17,7 @@ public class ScrollTexture : MonoBehaviour
         material.mainTextureOffset += scrollSpeed * Time.deltaTime;
         // The % keeps the offset within (-1, 1). With a repeating wrap, whole units don't change
         // the image.
-        material.mainTextureOffset = Clamp01( material.mainTextureOffset );
+        material.mainTextureOffset = Wrap( material.mainTextureOffset );
 
         var v = 1f/tile_sine_duration;
         progress += Time.deltaTime * v;
@@ -27,7 +27,7 @@ public class ScrollTexture : MonoBehaviour
         material.mainTextureScale = (Vector2.one * tile_sine_init_scale) + (Mathf.Sin( progress * 2f * Mathf.PI ) * Vector2.one * tile_sine_magnetude_scale);
     }
 
-    private Vector2 Clamp01( Vector2 v )
+    private Vector2 Wrap( Vector2 v )
     {
         return new Vector2( v.x % 1f, v.y % 1f );
     }
