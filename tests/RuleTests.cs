@@ -5,7 +5,7 @@ using Ads;
 using Xunit;
 
 /// <summary>
-/// The rules the jobs rest on, each group on boards laid through the game's own spawn methods.
+/// The rules the game rests on, each group on boards laid through the game's own spawn methods.
 /// </summary>
 public class RuleTests {
 	static readonly Coordinate Top = new Coordinate(2, 4);

@@ -9,9 +9,9 @@ using TMPro;
 using Xunit;
 
 /// <summary>
-/// One test for each job of the game, driven through the example's scene and typed lines.
+/// One test for each thing the game does, driven through the example's scene and typed lines.
 /// </summary>
-public class JobTests {
+public class GameTests {
 	[Fact]
 	public void LaunchShowsTheTitleSetsLightsAsksAdPermissionOnceAndConnects() {
 		int asked = AdNetwork.consentRequests;
